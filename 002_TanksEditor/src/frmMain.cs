@@ -383,10 +383,8 @@ namespace TanksEditor {
             dev = devtp;
             dev.Clear(ClearFlags.Target | ClearFlags.ZBuffer, tilepreview.BackColor, 1.0f, 0);
             try {
-                // this.Width / this.Height is integer division; a 1010x700 form gives an aspect of
-                // 1, not 1.44.
                 mP = Matrix.PerspectiveFovLH((float)Math.PI / 4,
-                    this.Width /
+                    (float)this.Width /
                     this.Height, 1.0f, 100.00f);
             } catch (Exception) { }
             mV = Matrix.LookAtLH(new Vector3(0.0f, 13.0f, 15.0f),
@@ -450,9 +448,8 @@ namespace TanksEditor {
             dev = devmp;
             dev.Clear(ClearFlags.Target | ClearFlags.ZBuffer, System.Drawing.Color.Black, 1.0f, 0);
             try {
-                // Integer division again: a 639x285 panel gives an aspect of 2.
                 mP = Matrix.PerspectiveFovLH((float)Math.PI / 4,
-                    mappreview.Width /
+                    (float)mappreview.Width /
                     mappreview.Height, 1.0f, 100.00f);
             } catch (Exception e2) { }
             // The camera looks down and forward at a point 25 units toward -Z at ground level, so

@@ -102,6 +102,7 @@ namespace Tanks
         public string oldmap = "demo.txt";
         public string[] loadstrs = new string[105];
         private int res = 0;
+        private int fullscr = 0;
 
         public Engine(frmMain sdr)
         {
@@ -285,7 +286,7 @@ namespace Tanks
                     }
                     if (cmd == "LIVE")
                     {
-                        hp = 10;
+                        hp = 100;
                         tankdead[0] = false;
                         tankdead[1] = false;
                         return;
@@ -355,6 +356,9 @@ namespace Tanks
                 return;
             }
 
+            // A full array drops the new particle; the slot after the last stays free for
+            // renderParticles' shift.
+            if (parNum >= par.Length - 2) return;
             try
             {
                 parNum++;
@@ -491,7 +495,7 @@ namespace Tanks
         public void Reload()
         {
             int trycnt = 0;
-            int fullscr = 0;
+            fullscr = 0;
             loadingtrd = new System.Threading.Thread(drawLoadingScreen);
             net = new Net(this);
 
@@ -693,7 +697,7 @@ namespace Tanks
             LoadCFG();
 
             loadstr2 = lang[32];
-            LoadTiles(Application.StartupPath + "\\Data\\tiles.ini");
+            LoadTiles(Application.StartupPath + "\\data\\tiles.ini");
 
             ldrstg = 3;
             loadstr2 = lang[33];
@@ -703,7 +707,7 @@ namespace Tanks
             ldrstg = 4;
             loadstr = "";
             loadstr2 = lang[34];
-            LoadMap(Application.StartupPath + "\\Maps\\demo.txt");
+            LoadMap(Application.StartupPath + "\\maps\\demo.txt");
 
             if (dev == null) return;
             loadstr2 = lang[35];
@@ -1831,6 +1835,7 @@ namespace Tanks
                         opts.fsaa = 0;
                         opts.sync = sync;
                         opts.resolution = res;
+                        opts.fullscreen = fullscr == 0;
 
                         SoapFormatter sform = new SoapFormatter();
 
@@ -2516,7 +2521,7 @@ namespace Tanks
 
                 try
                 {
-                    mP = Matrix.PerspectiveFovLH((float)Math.PI / 4, sndr.Width / sndr.Height, 1.0f, 100.0f);
+                    mP = Matrix.PerspectiveFovLH((float)Math.PI / 4, (float)sndr.Width / sndr.Height, 1.0f, 100.0f);
                 }
                 catch (Exception) { };
                 mV = Matrix.LookAtLH(new Vector3(camx, camy, camz), new Vector3(tcamx, tcamy, tcamz), new Vector3(0.0f, 1.0f, 0.0f));

@@ -64,7 +64,7 @@ namespace Tanks
         long parNum;
         float[] dist = new float[10000];
         CustomVertex.PositionColoredTextured[] v = new CustomVertex.PositionColoredTextured[2 * 3];
-        bool entaddr = false;
+        public bool entaddr = false;
         Particle[] par = new Particle[10000];
         public struct Particle
         {
@@ -949,11 +949,12 @@ namespace Tanks
             if (rnd.NextDouble() > partquality) { }
             else
             {
+                // The index is bumped before the write, so the first particle goes into slot 1.
+                // A full array drops the new particle; the slot after the last stays free for
+                // renderParticles' shift.
+                if (parNum >= par.Length - 2) return;
                 try
                 {
-                    // The index is bumped before the write, so the first particle goes into slot
-                    // 1. Once the 10000-slot array is full, the write throws, the exception is
-                    // swallowed, and parNum stays one past the last stored particle.
                     parNum += 1;
                     par[parNum] = new Particle();
                     par[parNum].pos = new Vector3(x, y, z);

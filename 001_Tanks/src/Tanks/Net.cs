@@ -116,7 +116,8 @@ namespace Tanks
             else
             {
                 eng.parseFile("def_net_inet.ini"); // load the default network settings
-                conn.FindHosts(desc, hostaddr, addr, null, 0, 0, 0, FindHostsFlags.OkToQueryForAddressing);
+                eng.sndr.addr.AddComponent(Address.KeyPort, 2435);
+                conn.FindHosts(desc, eng.sndr.addr, addr, null, 0, 0, 0, FindHostsFlags.OkToQueryForAddressing);
             }
         }
 
@@ -135,6 +136,30 @@ namespace Tanks
                 ((Client)sender).Connect(e.Message.ApplicationDescription, e.Message.AddressSender, e.Message.AddressDevice, null, ConnectFlags.OkToQueryForAddressing);
                 connected = true;
             }
+        }
+
+        // Incoming data is buffered per sender, and each whole message ('#') is processed.
+        public void DPlayReceive(object sender, ReceiveEventArgs e)
+        {
+            int idx = 0;
+            for (int i = 1; i <= plCnt; i++)
+            {
+                if (plID[i] == e.Message.SenderID) idx = i;
+            }
+            if (idx == 0)
+            {
+                idx = plCnt + 1;
+                plID[idx] = e.Message.SenderID;
+                plName[idx] = "new Player";
+                plBuffer[idx] = "";
+                plCnt = idx;
+            }
+            string data = e.Message.ReceiveData.ReadString();
+            plBuffer[idx] += data;
+            plLast[idx] = DXUtil.Timer(DirectXTimer.GetAbsoluteTime);
+            while (plBuffer[idx].Contains("#")) ProcessData(idx);
+            packetsgot++;
+            if (log) log1.log(this, "Timestamp: " + DateTime.Now.ToBinary().ToString() + ", player: " + e.Message.SenderID + ", data: " + data);
         }
 
         // simulace pohybu pro snizeni latence pri sitovych hrach

@@ -245,6 +245,7 @@ namespace Tanks
                     if (Char.IsLetterOrDigit(e.KeyChar) || Char.IsPunctuation(e.KeyChar) || Char.IsSeparator(e.KeyChar))
                     {
                         mm.addr += e.KeyChar;
+                        mm.entaddr = true;
                     }
                     else mm.addr = "";
                 }
