@@ -1,7 +1,9 @@
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization.Formatters.Soap;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.DirectX;
 using Tanks;
@@ -54,6 +56,28 @@ namespace Tests
                 }
             }
             finally { window.Leave(); }
+        }
+
+        [Fact]
+        public void ExitEndsTheProgram()
+        {
+            ProcessStartInfo start = new ProcessStartInfo("mono", "Tanks.exe");
+            start.UseShellExecute = false;
+            using (Process game = Process.Start(start))
+            {
+                try
+                {
+                    Thread.Sleep(5000);
+                    Assert.False(game.HasExited);
+                    // The menu window stands at the screen's corner; Exit is its third item.
+                    Process.Start("xdotool", "mousemove 250 380 click 1").WaitForExit();
+                    Assert.True(game.WaitForExit(10000));
+                }
+                finally
+                {
+                    if (!game.HasExited) game.Kill();
+                }
+            }
         }
 
         [Fact]

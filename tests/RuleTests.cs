@@ -66,8 +66,8 @@ namespace Tests
 
                 Receive(net, 77, "-8@0.5@0.25@1024#stat 2@80@3@#");
                 Assert.Equal(1, net.plCnt);
-                Assert.Equal(1.5, eng.tankx[2]);
-                Assert.Equal(-8, eng.tanky[2]);
+                Assert.Equal(1.5, net.plX[1]);
+                Assert.Equal(-8, net.plY[1]);
                 Assert.Equal(1, net.plTeam[1]);
                 Assert.Equal(2, net.plType[1]);
                 Assert.Equal(80, net.plHp[1]);

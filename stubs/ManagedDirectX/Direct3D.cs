@@ -292,7 +292,10 @@ namespace Microsoft.DirectX.Direct3D
         public Font(Device device, System.Drawing.Font font)
         {
             this.device = device;
-            this.font = font;
+            // A family the machine lacks is drawn in the plain sans-serif face, not in the face
+            // the font matcher offers in its place (a symbol face on some machines).
+            bool installed = string.Equals(font.Name, font.OriginalFontName, StringComparison.OrdinalIgnoreCase);
+            this.font = installed ? font : new System.Drawing.Font(FontFamily.GenericSansSerif, font.Size, font.Style);
         }
 
         public int DrawText(Sprite sprite, string text, Rectangle rect, DrawTextFormat format, Color color)
