@@ -93,7 +93,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TankDrivesAndFires()
+        public void VehiclesDriveAndFire()
         {
             double x = 0, y = 0;
             alpha.Run(() =>
@@ -110,8 +110,30 @@ namespace Tests
                 alpha.Press(MouseButtons.Left);
             });
             alpha.WaitFor(() => alpha.eng.tanklastshot > 0);
-            alpha.Run(() => alpha.Lift(MouseButtons.Left));
+            alpha.Run(() =>
+            {
+                alpha.Lift(MouseButtons.Left);
+                alpha.eng.parseCommand("G_TYPE 2");
+                alpha.Key(Keys.W);
+            });
             Assert.True(SpinWait.SpinUntil(() => network.Server.Printed("1: tfbg"), 5000));
+            alpha.WaitFor(() => Math.Abs(alpha.eng.helivec.X) + Math.Abs(alpha.eng.helivec.Y) > 1);
+            alpha.Run(() =>
+            {
+                alpha.Release(Keys.W);
+                alpha.eng.helivec = new Vector2();
+                alpha.eng.parseCommand("G_TYPE 3");
+                x = alpha.eng.tankx[1];
+                y = alpha.eng.tanky[1];
+            });
+            // The fighter flies on by itself.
+            alpha.WaitFor(() => Math.Abs(alpha.eng.tankx[1] - x) + Math.Abs(alpha.eng.tanky[1] - y) > 1);
+            alpha.Run(() =>
+            {
+                alpha.eng.parseCommand("G_TYPE 1");
+                alpha.eng.tankx[1] = x;
+                alpha.eng.tanky[1] = y;
+            });
         }
 
         [Fact]
