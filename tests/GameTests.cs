@@ -172,14 +172,14 @@ namespace Tests
             GameWindow bravo = network.Bravo;
             bravo.Run(() =>
             {
-                bravo.eng.tankx[1] = -30;
-                bravo.eng.tanky[1] = 40;
+                bravo.eng.tankx[1] = -34;
+                bravo.eng.tanky[1] = 44;
                 bravo.eng.team = 2;
             });
             alpha.WaitFor(() =>
             {
                 int slot = Network.Slot(alpha, "Bravo");
-                return slot > 0 && alpha.eng.tankx[slot + 1] == -30 && alpha.eng.tanky[slot + 1] == 40 && alpha.eng.net.plTeam[slot] == 2;
+                return slot > 0 && alpha.eng.tankx[slot + 1] == -34 && alpha.eng.tanky[slot + 1] == 44 && alpha.eng.net.plTeam[slot] == 2;
             });
             int frags = bravo.Run(() => bravo.eng.frags);
             alpha.Run(() => alpha.eng.net.SendFrag(Network.Slot(alpha, "Bravo") + 1));

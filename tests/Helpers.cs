@@ -150,8 +150,14 @@ namespace Tests
         {
             Alpha = GameWindow.Open(true);
             Bravo = GameWindow.Open(true);
-            // Bravo plays without drawing, so that Alpha's frames run.
-            Bravo.Run(() => Bravo.Hide());
+            // Bravo plays without drawing, so that Alpha's frames run; it waits away from the
+            // spawn points, where it would stand in Alpha's way.
+            Bravo.Run(() =>
+            {
+                Bravo.Hide();
+                Bravo.eng.tankx[1] = -30;
+                Bravo.eng.tanky[1] = 40;
+            });
             Alpha.Run(() => Alpha.eng.parseCommand("NET_NAME Alpha"));
             Bravo.Run(() => Bravo.eng.parseCommand("NET_NAME Bravo"));
         }
