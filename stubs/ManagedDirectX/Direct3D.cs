@@ -158,6 +158,7 @@ namespace Microsoft.DirectX.Direct3D
                 Size size = control.ClientSize;
                 if (backBuffer == null || backBuffer.Size != size)
                 {
+                    if (backBuffer != null) backBuffer.Dispose();
                     backBuffer = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height));
                     Viewport = new Viewport { Width = backBuffer.Width, Height = backBuffer.Height, MaxZ = 1 };
                 }
@@ -184,7 +185,12 @@ namespace Microsoft.DirectX.Direct3D
 
         public void Dispose()
         {
-            lock (Drawing) disposed = true;
+            lock (Drawing)
+            {
+                disposed = true;
+                if (backBuffer != null) backBuffer.Dispose();
+                backBuffer = null;
+            }
         }
     }
 
@@ -286,6 +292,9 @@ namespace Microsoft.DirectX.Direct3D
 
     public class Font
     {
+        // Fonts stay referenced, so that the finalizer thread never frees one in System.Drawing
+        // while another thread draws.
+        private static readonly List<System.Drawing.Font> kept = new List<System.Drawing.Font>();
         private readonly Device device;
         private readonly System.Drawing.Font font;
 
@@ -294,8 +303,13 @@ namespace Microsoft.DirectX.Direct3D
             this.device = device;
             // A family the machine lacks is drawn in the plain sans-serif face, not in the face
             // the font matcher offers in its place (a symbol face on some machines).
-            bool installed = string.Equals(font.Name, font.OriginalFontName, StringComparison.OrdinalIgnoreCase);
-            this.font = installed ? font : new System.Drawing.Font(FontFamily.GenericSansSerif, font.Size, font.Style);
+            lock (Device.Drawing)
+            {
+                bool installed = string.Equals(font.Name, font.OriginalFontName, StringComparison.OrdinalIgnoreCase);
+                this.font = installed ? font : new System.Drawing.Font(FontFamily.GenericSansSerif, font.Size, font.Style);
+                kept.Add(font);
+                kept.Add(this.font);
+            }
         }
 
         public int DrawText(Sprite sprite, string text, Rectangle rect, DrawTextFormat format, Color color)
