@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: AssemblyFixture(typeof(Tests.Ui.Shutdown))]
 
 namespace Tests
 {
@@ -34,6 +36,22 @@ namespace Tests
             thread.Start();
             ready.WaitOne();
             marshal = created;
+        }
+
+        /// <summary>
+        /// After the last test the windows go and the message loop ends, so that no timer draws
+        /// while the runtime finalizes System.Drawing's objects on its way out.
+        /// </summary>
+        public sealed class Shutdown : IDisposable
+        {
+            public void Dispose()
+            {
+                Run(() =>
+                {
+                    foreach (Form form in new List<Form>(Application.OpenForms.Cast<Form>())) form.Dispose();
+                    Application.ExitThread();
+                });
+            }
         }
 
         public static T Run<T>(Func<T> step) { return (T)marshal.Invoke(step); }
