@@ -144,6 +144,8 @@ namespace Tests
                 Engine eng = alpha.eng;
                 // A shell of another player on the tank takes 150 hp.
                 eng.hp = 100;
+                eng.tankh[1] = 0;
+                eng.fpslen = 0.01f;
                 eng.Fire((float)eng.tankx[1], (float)eng.tanky[1], 1, 0, 0, 1, 2);
                 eng.updateProjectiles();
                 Assert.Equal(-50, eng.hp);
