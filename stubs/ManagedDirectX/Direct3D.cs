@@ -312,11 +312,11 @@ namespace Microsoft.DirectX.Direct3D
             }
         }
 
-        public int DrawText(Sprite sprite, string text, Rectangle rect, DrawTextFormat format, Color color)
+        public void DrawText(Sprite sprite, string text, Rectangle rect, DrawTextFormat format, Color color)
         {
             lock (Device.Drawing)
             {
-                if (text == null || device.backBuffer == null) return 0;
+                if (text == null || device.backBuffer == null) return;
                 using (Graphics g = Graphics.FromImage(device.backBuffer))
                 using (StringFormat sf = new StringFormat())
                 using (Brush brush = new SolidBrush(color))
@@ -325,19 +325,18 @@ namespace Microsoft.DirectX.Direct3D
                     if ((format & DrawTextFormat.VerticalCenter) != 0) sf.LineAlignment = StringAlignment.Center;
                     if ((format & DrawTextFormat.WordBreak) == 0) sf.FormatFlags |= StringFormatFlags.NoWrap;
                     g.DrawString(text, font, brush, rect, sf);
-                    return (int)g.MeasureString(text, font, rect.Width, sf).Height;
                 }
             }
         }
 
-        public int DrawText(Sprite sprite, string text, Point pos, Color color)
+        public void DrawText(Sprite sprite, string text, Point pos, Color color)
         {
-            return DrawText(sprite, text, new Rectangle(pos, new Size(4096, 4096)), DrawTextFormat.NoClip, color);
+            DrawText(sprite, text, new Rectangle(pos, new Size(4096, 4096)), DrawTextFormat.NoClip, color);
         }
 
-        public int DrawText(Sprite sprite, string text, int x, int y, Color color)
+        public void DrawText(Sprite sprite, string text, int x, int y, Color color)
         {
-            return DrawText(sprite, text, new Point(x, y), color);
+            DrawText(sprite, text, new Point(x, y), color);
         }
     }
 
