@@ -72,6 +72,7 @@ namespace Tests
                     // The menu window stands at the screen's corner; Exit is its third item.
                     Process.Start("xdotool", "mousemove 250 380 click 1").WaitForExit();
                     Assert.True(game.WaitForExit(10000));
+                    Assert.Equal(0, game.ExitCode);
                 }
                 finally
                 {

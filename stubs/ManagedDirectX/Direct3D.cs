@@ -222,7 +222,7 @@ namespace Microsoft.DirectX.Direct3D
         public static Mesh FromFile(string filename, MeshFlags options, Device device, out ExtendedMaterial[] materials)
         {
             List<ExtendedMaterial> found = new List<ExtendedMaterial>();
-            string pattern = @"\bMaterial\b[^{]*\{" + number + number + number + number + @"[^{}]*(?:TextureFilename\s*\{\s*""([^""]*)""[^}]*\})?";
+            string pattern = @"\bMaterial\b[^{]*\{" + number + number + number + number + @"(?:[^{}]*TextureFilename\s*\{\s*""([^""]*)"")?";
             foreach (Match m in Regex.Matches(File.ReadAllText(filename), pattern))
             {
                 Func<int, int> channel = i => (int)Math.Round(Math.Max(0, Math.Min(1, float.Parse(m.Groups[i].Value, CultureInfo.InvariantCulture))) * 255);

@@ -132,7 +132,7 @@ namespace Tanks
                 if (eng.net.trd != null) eng.net.trd.Abort();
             }
             catch { }
-            Application.Exit();
+            if (e.CloseReason != CloseReason.ApplicationExitCall) Application.Exit();
         }
 
         private void frmMain_KeyDown(object sender, KeyEventArgs e)
