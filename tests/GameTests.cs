@@ -282,8 +282,8 @@ namespace Tests
                 alpha.Key(Keys.NumPad8);
                 Assert.True(alpha.eng.camzz > 0);
                 alpha.eng.update();
-                // a recent explosion may still shake the camera, by one unit at most
-                Assert.InRange(alpha.eng.camz, alpha.eng.camzz - 1, alpha.eng.camzz + 1);
+                // The camera looks 10 units ahead of camzz; a recent explosion shakes camz but not that aim.
+                Assert.Equal(alpha.eng.camzz + Math.Cos(alpha.eng.camang) * 10, alpha.eng.tcamz, 3);
                 alpha.eng.parseCommand("CAMLOCK 1");
                 alpha.eng.update();
                 Assert.Equal((float)alpha.eng.tankx[1], alpha.eng.tcamx);
