@@ -101,12 +101,13 @@ namespace TanksServer
             catch (IOException) { }
             finally
             {
-                client.Close();
+                // Out of the list before the stream closes, so that no other thread writes to it.
                 if (id != 0)
                 {
                     lock (players) players.Remove(id);
                     Console.WriteLine("Player " + id + " left");
                 }
+                client.Close();
             }
         }
     }
