@@ -496,7 +496,9 @@ namespace Tanks
         {
             int trycnt = 0;
             fullscr = 0;
-            loadingtrd = new System.Threading.Thread(drawLoadingScreen);
+            // Under Mono, an abort that reaches the top of a thread can crash the process while it
+            // unwinds; the thread takes the abort and ends normally.
+            loadingtrd = new System.Threading.Thread(() => { try { drawLoadingScreen(); } catch (ThreadAbortException) { System.Threading.Thread.ResetAbort(); } });
             net = new Net(this);
 
             //parsing file...

@@ -93,7 +93,7 @@ namespace Tanks
             // arrive.
             Send("name " + myname + "#");
             eng.tankta[1] = eng.mx / 100d;
-            trd = new Thread(this.DataSender);
+            trd = new Thread(() => { try { DataSender(); } catch (ThreadAbortException) { Thread.ResetAbort(); } }); // as Engine's loading thread
             trd.Start();
         }
 
