@@ -73,7 +73,11 @@ namespace Tests
         [Fact]
         public void StartListsTheTilesAndLoadsTheDemoMap()
         {
-            Editor editor = Open();
+            // Started from another folder, the editor still reads its files beside the exe.
+            Ui.Run(() => Environment.CurrentDirectory = Path.GetTempPath());
+            Editor editor;
+            try { editor = Open(); }
+            finally { Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory; }
             editor.Run(() =>
             {
                 ListBox tiles = Find<ListBox>(editor, "lstTiles");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.DirectX;
@@ -31,6 +32,34 @@ namespace Tests
             }
             finally { window.Leave(); }
         }
+
+        [Fact]
+        public void WithoutItsMapTheGameStopsLoadingAndReturnsToTheMenu()
+        {
+            GameWindow window = Ui.Run(() => new GameWindow());
+            File.Move("maps/demo.txt", "maps/demo.away");
+            try
+            {
+                window.Run(() =>
+                {
+                    window.ingame = true;
+                    window.Show();
+                });
+                window.WaitFor(() => window.mm != null, 40);
+                window.Run(() =>
+                {
+                    Assert.StartsWith("Map not found: ", window.mm.msgtext);
+                    Assert.False(window.eng.net.connected);
+                    Thread loading = (Thread)typeof(Engine).GetField("loadingtrd", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window.eng);
+                    Assert.False(loading.IsAlive);
+                });
+            }
+            finally
+            {
+                File.Move("maps/demo.away", "maps/demo.txt");
+                window.Leave();
+            }
+        }
     }
 
     public class AddressTests : IClassFixture<Server>
@@ -56,10 +85,17 @@ namespace Tests
                     Assert.Contains("hostname=127.0.0.1", window.eng.net.server);
                     Assert.True(window.eng.net.predict);
                 });
+                // RECONNECT ends the old connection's sender; the new connection takes the lines.
+                window.WaitFor(() => window.eng.net.trd != null);
+                Thread sender = window.Run(() => window.eng.net.trd);
+                window.Run(() => window.eng.parseCommand("RECONNECT"));
+                Assert.True(sender.Join(5000));
+                window.WaitFor(() => window.eng.net.trd != null);
                 server.Type("time 600#");
                 window.WaitFor(() => window.eng.time >= 600);
                 server.Type("kick bye#");
                 window.WaitFor(() => !window.ingame && window.mm.msgtext == window.lang[68] + "bye");
+                Assert.True(window.eng.net.trd.Join(5000));
             }
             finally { window.Leave(); }
         }
@@ -206,11 +242,8 @@ namespace Tests
                 alpha.Key(Keys.Escape);
                 Assert.False(alpha.eng.inchat);
                 Assert.Equal("", alpha.eng.curchat);
+                Assert.False(alpha.eng.menu);
             });
-            // The same key opened the in-game menu: close it.
-            alpha.WaitFor(() => alpha.eng.menustad > 0);
-            alpha.Run(() => alpha.Key(Keys.Escape));
-            alpha.WaitFor(() => alpha.eng.menustad == 0);
             bravo.WaitFor(() => Array.IndexOf(bravo.eng.chat, "[Alpha]  hello ") > 0);
         }
 
@@ -345,6 +378,7 @@ namespace Tests
                 window.WaitFor(() => window.eng.team == 2);
                 window.Run(() => window.Click(210, 360));      // disconnect
                 window.WaitFor(() => window.mm != null && !window.ingame);
+                Assert.True(window.eng.net.trd.Join(5000));
             }
             finally
             {

@@ -85,6 +85,13 @@ namespace Tests
                 Assert.Equal("demo.txt", eng.map);
                 Receive(net, 0, "game Deathmatch@demo.txt#");
                 Assert.Equal(1, eng.gametype);
+
+                // With prediction, a player who only turns has its own tank turned (the last slot's).
+                Receive(net, 79, "stat 1@100@0@#pos  -60@60@0@0@2#");
+                net.predict = true;
+                eng.fpslen = 0.1f;
+                net.SimulateMovement();
+                Assert.True(eng.tanka[net.plCnt + 1] < 0);
             });
         }
     }

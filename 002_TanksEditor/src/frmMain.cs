@@ -229,10 +229,10 @@ namespace TanksEditor {
             LoadCFG();
             LoadTiles(Application.StartupPath + "\\data\\tiles.ini");
             tileName = File.ReadAllLines(Application.StartupPath + "\\data\\tilename.ini");
-            TShader = Effect.FromFile(dev, "diff.fx", null, ShaderFlags.None, null);
+            TShader = Effect.FromFile(dev, Application.StartupPath + "\\diff.fx", null, ShaderFlags.None, null);
             TShader.Technique = "Diffuse2";
             dev = devmp;
-            WShader = Effect.FromFile(dev, "diff.fx", null, ShaderFlags.None, null);
+            WShader = Effect.FromFile(dev, Application.StartupPath + "\\diff.fx", null, ShaderFlags.None, null);
             WShader.Technique = "Diffuse2";
             LoadTiles2(Application.StartupPath + "\\data\\tiles.ini");
             // Assumes tilename.ini has no more lines than tiles.ini has tiles; list index i must

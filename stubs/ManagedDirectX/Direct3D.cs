@@ -12,7 +12,7 @@ using System.Windows.Forms;
 namespace Microsoft.DirectX.Direct3D
 {
     public enum DeviceType { Hardware = 1 }
-    public enum CreateFlags { HardwareVertexProcessing = 0x40 }
+    [Flags] public enum CreateFlags { MultiThreaded = 0x4, HardwareVertexProcessing = 0x40 }
     public enum MultiSampleType { None = 0, NonMaskable = 1, TwoSamples = 2, ThreeSamples = 3, FourSamples = 4, EightSamples = 8 }
     public enum SwapEffect { Discard = 1 }
     public enum DepthFormat { D16 = 80 }
@@ -141,6 +141,7 @@ namespace Microsoft.DirectX.Direct3D
         public VertexFormats VertexFormat { get; set; }
         public Viewport Viewport { get; set; }
         public RasterStatus RasterStatus { get { return new RasterStatus(); } }
+        public bool Disposed { get { return disposed; } }
 #pragma warning disable 67
         public event EventHandler DeviceReset;
 #pragma warning restore 67

@@ -312,6 +312,8 @@ namespace Tanks
                     }
                     if (cmd == "RELOAD")
                     {
+                        net.Disconnect();
+                        dev.Dispose();
                         Reload();
                         return;
                     }
@@ -324,7 +326,7 @@ namespace Tanks
                     }
                     addConsole("Unknown command (type '?' for full list)");
                 }
-                catch (Exception) { };
+                catch (Exception e) { addConsole(e.Message); };
             }
         }
 
@@ -507,9 +509,8 @@ namespace Tanks
                 Options opts = new Options();
                 SoapFormatter sform = new SoapFormatter();
 
-                FileStream fs = File.Open("options.xml", FileMode.Open);
-                opts = (Options)sform.Deserialize(fs);
-                fs.Close();
+                using (FileStream fs = File.Open("options.xml", FileMode.Open))
+                    opts = (Options)sform.Deserialize(fs);
 
                 lighting = opts.lighting;
                 sync = opts.sync;
@@ -577,7 +578,7 @@ namespace Tanks
 
             int adapterIdx = Manager.Adapters.Default.Adapter;
 
-            CreateFlags flags = CreateFlags.HardwareVertexProcessing;
+            CreateFlags flags = CreateFlags.HardwareVertexProcessing | CreateFlags.MultiThreaded;
             bool deviceCreated = false;
             int attempts = 0;
 
@@ -600,11 +601,12 @@ namespace Tanks
                     System.Threading.Thread.Sleep(500);
                 }
             }
-            if (attempts == 10)
+            if (!deviceCreated)
             {
                 //Failed to created D3D given 10 attempts.
                 MessageBox.Show("Не создается устройство");
                 Application.Exit();
+                return;
             }
 
             addConsole("Direct3D device created");
@@ -647,9 +649,9 @@ namespace Tanks
 
             addConsole("Loading shaders");
             loadstr2 = lang[28];
-            TShader = Effect.FromFile(dev, "diff.fx", null, ShaderFlags.None, null);
+            TShader = Effect.FromFile(dev, Application.StartupPath + "\\diff.fx", null, ShaderFlags.None, null);
             TShader.Technique = "Diffuse2";
-            WShader = Effect.FromFile(dev, "diff.fx", null, ShaderFlags.None, null);
+            WShader = Effect.FromFile(dev, Application.StartupPath + "\\diff.fx", null, ShaderFlags.None, null);
             WShader.Technique = "Diffuse2";
 
             physdebugmesh = Microsoft.DirectX.Direct3D.Mesh.Sphere(dev, 0.5f, 10, 10);
@@ -670,6 +672,8 @@ namespace Tanks
                     log.log(this, "Error acquiring devices");
                     MessageBox.Show(lang[31]);
                     Application.Exit();
+                    loadingtrd.Abort();
+                    return;
                 }
 
                 // Create, set up and acquire the keyboard
@@ -711,7 +715,7 @@ namespace Tanks
             loadstr2 = lang[34];
             LoadMap(Application.StartupPath + "\\maps\\demo.txt");
 
-            if (dev == null) return;
+            if (dev.Disposed) return;
             loadstr2 = lang[35];
             LoadHUD();
             ldrstg = 5;
@@ -732,6 +736,8 @@ namespace Tanks
             if (DXUtil.Timer(DirectXTimer.GetApplicationTime) - fpsstart >= 10)
             {
                 loadstr2 = lang[39];
+                loadingtrd.Abort();
+                loadingtrd.Join();
                 dev.Dispose();
                 sndr.ingame = false;
                 sndr.msg = lang[40];
@@ -777,6 +783,8 @@ namespace Tanks
             }
             catch
             {
+                loadingtrd.Abort();
+                loadingtrd.Join();
                 dev.Dispose();
                 sndr.ingame = false;
                 sndr.msg = "Map not found: "+datafile;
@@ -1917,6 +1925,7 @@ namespace Tanks
                     if (curmenu == 3) cursubmenu = 2;
                     if (curmenu == 4)
                     {
+                        net.Disconnect();
                         dev.Dispose();
                         sndr.ingame = false;
                     }
@@ -2176,6 +2185,7 @@ namespace Tanks
                             par[loop2] = par[loop2 + 1];
                         }
                         parNum--;
+                        continue;
                     }
 
                     if (onScreen(par[loop].pos.X, par[loop].pos.Y, par[loop].pos.Z))
@@ -2718,7 +2728,7 @@ namespace Tanks
                         if (physCollidesSolidTile(tankx + (float)Math.Sin(tanka[idx] + 2.2 * Math.PI) * 3, tanky + (float)Math.Cos(tanka[idx] + 2.2 * Math.PI) * 3, loop, loop2)) return true;
                         if (physCollidesSolidTile(tankx + (float)Math.Sin(tanka[idx] - 2.2 * Math.PI) * 3, tanky + (float)Math.Cos(tanka[idx] - 2.2 * Math.PI) * 3, loop, loop2)) return true;
 
-                        if (physCollidesSolidTile(tankx + (float)Math.Sin(tanka[idx]) * 2.5f, tanky + (float)Math.Cos(tanka[idx] + Math.PI) * 2.5f, loop, loop2)) return true;
+                        if (physCollidesSolidTile(tankx + (float)Math.Sin(tanka[idx]) * 2.5f, tanky + (float)Math.Cos(tanka[idx]) * 2.5f, loop, loop2)) return true;
                         if (physCollidesSolidTile(tankx + (float)Math.Sin(tanka[idx] + Math.PI) * 2.5f, tanky + (float)Math.Cos(tanka[idx] + Math.PI) * 2.5f, loop, loop2)) return true;
                     }
                     catch { };
@@ -2733,7 +2743,7 @@ namespace Tanks
             if (physPointCollidesTank(tankx + (float)Math.Sin(tanka[idx] + 2.2 * Math.PI) * 3, tanky + (float)Math.Cos(tanka[idx] + 2.2 * Math.PI) * 3, tankh, 0, idx) != idx) return true;
             if (physPointCollidesTank(tankx + (float)Math.Sin(tanka[idx] - 2.2 * Math.PI) * 3, tanky + (float)Math.Cos(tanka[idx] - 2.2 * Math.PI) * 3, tankh, 0, idx) != idx) return true;
 
-            if (physPointCollidesTank(tankx + (float)Math.Sin(tanka[idx]) * 2.5f, tanky + (float)Math.Cos(tanka[idx] + Math.PI) * 2.5f, tankh, 0, idx) != idx) return true;
+            if (physPointCollidesTank(tankx + (float)Math.Sin(tanka[idx]) * 2.5f, tanky + (float)Math.Cos(tanka[idx]) * 2.5f, tankh, 0, idx) != idx) return true;
             if (physPointCollidesTank(tankx + (float)Math.Sin(tanka[idx] + Math.PI) * 2.5f, tanky + (float)Math.Cos(tanka[idx] + Math.PI) * 2.5f, tankh, 0, idx) != idx) return true;
 
             return false;
@@ -2787,7 +2797,7 @@ namespace Tanks
                             if (physDist2D((float)tankx[loop] + (float)Math.Sin(tanka[loop] + 2.2 * Math.PI) * 3, (float)tanky[loop] + (float)Math.Cos(tanka[loop] + 2.2 * Math.PI) * 3, xx, yy) < colDist) return loop;
                             if (physDist2D((float)tankx[loop] + (float)Math.Sin(tanka[loop] - 2.2 * Math.PI) * 3, (float)tanky[loop] + (float)Math.Cos(tanka[loop] - 2.2 * Math.PI) * 3, xx, yy) < colDist) return loop;
 
-                            if (physDist2D((float)tankx[loop] + (float)Math.Sin((float)tanka[loop]) * 2.5f, (float)tanky[loop] + (float)Math.Cos((float)(tanka[loop] + Math.PI)) * 2.5f, xx, yy) < colDist) return loop;
+                            if (physDist2D((float)tankx[loop] + (float)Math.Sin((float)tanka[loop]) * 2.5f, (float)tanky[loop] + (float)Math.Cos((float)tanka[loop]) * 2.5f, xx, yy) < colDist) return loop;
                             if (physDist2D((float)tankx[loop] + (float)Math.Sin((float)(tanka[loop] + Math.PI)) * 2.5f, (float)tanky[loop] + (float)Math.Cos((float)(tanka[loop] + Math.PI)) * 2.5f, xx, yy) < colDist) return loop;
                         }
                         if (net.plType[loop - 1] == 2)
@@ -2963,7 +2973,7 @@ namespace Tanks
                 hplay = net.plHp[idx - 1];
             }
 
-            if (!tankdead[idx])
+            if (idx == 1 && !tankdead[idx])
             {
                 diedtime = DXUtil.Timer(DirectXTimer.GetApplicationTime);
             }
@@ -3187,9 +3197,9 @@ namespace Tanks
                         hp -= bl[loop].damage;
                     }
 
-                    for (int lx = 0; lx < this.tilemapW; lx++)
+                    for (int lx = 1; lx <= this.tilemapW; lx++)
                     {
-                        for (int ly = 0; ly < this.tilemapH; ly++)
+                        for (int ly = 1; ly <= this.tilemapH; ly++)
                         {
                             if (physDist2D(-lx * 4, ly * 4, bl[loop].pos.X, bl[loop].pos.Z) < bl[loop].size)
                             {

@@ -156,9 +156,8 @@ namespace Tanks
                     new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
 
 
-                FileStream fs = File.Open("options.xml", FileMode.Open);
-                option = (Options)format.Deserialize(fs);
-                fs.Close();
+                using (FileStream fs = File.Open("options.xml", FileMode.Open))
+                    option = (Options)format.Deserialize(fs);
 
                 lighting = option.lighting;
                 sync = option.sync;
@@ -232,8 +231,11 @@ namespace Tanks
                     d3dpp.MultiSample = Microsoft.DirectX.Direct3D.MultiSampleType.FourSamples;
                 if (fsaa == 4)
                     d3dpp.MultiSample = Microsoft.DirectX.Direct3D.MultiSampleType.EightSamples;
-                d3dpp.MultiSample = Microsoft.DirectX.Direct3D.MultiSampleType.NonMaskable;
-                d3dpp.MultiSampleQuality = 2;
+                if (fsaa > 4)
+                {
+                    d3dpp.MultiSample = Microsoft.DirectX.Direct3D.MultiSampleType.NonMaskable;
+                    d3dpp.MultiSampleQuality = 2;
+                }
                 d3dpp.Windowed = true;
             }
             // Discard with an automatic 16-bit depth buffer. Multisampling needs the Discard swap
@@ -279,7 +281,7 @@ namespace Tanks
 
             WShader = Microsoft.DirectX.Direct3D.Effect.FromFile(
                                                 dev,
-                                                "diff.fx",
+                                                Application.StartupPath + "\\diff.fx",
                                                 null,
                                                 ShaderFlags.None,
                                                 null);
@@ -289,6 +291,7 @@ namespace Tanks
             //Tiles.ini
             LoadTiles(Application.StartupPath + "\\data\\tiles.ini");
             LoadMap(Application.StartupPath + "\\maps\\menu.map");
+            if (dev.Disposed) return;
 
 
             initParticles();
@@ -867,6 +870,8 @@ namespace Tanks
                             par[j] = par[j + 1];
                         }
                         parNum -= 1;
+                        // The particle shifted into slot i - 1 was drawn and moved already.
+                        continue;
                     }
 
 

@@ -101,6 +101,7 @@ namespace Tanks
         {
             // Dispose is guarded so a second Disconnect does not dispose twice.
             if(!conn.Disposed) conn.Dispose();
+            if (trd != null) trd.Abort();
             connected = false;
         }
 
@@ -139,27 +140,31 @@ namespace Tanks
         }
 
         // Incoming data is buffered per sender, and each whole message ('#') is processed.
+        // The lock keeps DataSender from removing players while a message is parsed.
         public void DPlayReceive(object sender, ReceiveEventArgs e)
         {
-            int idx = 0;
-            for (int i = 1; i <= plCnt; i++)
+            lock (this)
             {
-                if (plID[i] == e.Message.SenderID) idx = i;
+                int idx = 0;
+                for (int i = 1; i <= plCnt; i++)
+                {
+                    if (plID[i] == e.Message.SenderID) idx = i;
+                }
+                if (idx == 0)
+                {
+                    idx = plCnt + 1;
+                    plID[idx] = e.Message.SenderID;
+                    plName[idx] = "new Player";
+                    plBuffer[idx] = "";
+                    plCnt = idx;
+                }
+                string data = e.Message.ReceiveData.ReadString();
+                plBuffer[idx] += data;
+                plLast[idx] = DXUtil.Timer(DirectXTimer.GetAbsoluteTime);
+                while (plBuffer[idx].Contains("#")) ProcessData(idx);
+                packetsgot++;
+                if (log) log1.log(this, "Timestamp: " + DateTime.Now.ToBinary().ToString() + ", player: " + e.Message.SenderID + ", data: " + data);
             }
-            if (idx == 0)
-            {
-                idx = plCnt + 1;
-                plID[idx] = e.Message.SenderID;
-                plName[idx] = "new Player";
-                plBuffer[idx] = "";
-                plCnt = idx;
-            }
-            string data = e.Message.ReceiveData.ReadString();
-            plBuffer[idx] += data;
-            plLast[idx] = DXUtil.Timer(DirectXTimer.GetAbsoluteTime);
-            while (plBuffer[idx].Contains("#")) ProcessData(idx);
-            packetsgot++;
-            if (log) log1.log(this, "Timestamp: " + DateTime.Now.ToBinary().ToString() + ", player: " + e.Message.SenderID + ", data: " + data);
         }
 
         // simulace pohybu pro snizeni latence pri sitovych hrach
@@ -172,6 +177,7 @@ namespace Tanks
             // Slots run from 1 to plCnt; slot 0 is the local player and is not predicted.
             for (int i = 1; i <= plCnt; i++)
             {
+                tnk = i + 1;
                 if ((plFlags[i] & 1) != 0 && plHp[i] > 0)
                 {
                     if (plType[i] == 1) // tank
@@ -240,27 +246,34 @@ namespace Tanks
                 eng.tankhp[1] = eng.hp;
 
                 // delete dcd players
-                for (int p = 1; p <= plCnt; p++)
+                lock (this)
                 {
-                    // plLast is compared in DXUtil timer seconds. A player not heard from for more
-                    // than 4 is removed and announced in chat.
-                    if (DXUtil.Timer(DirectXTimer.GetAbsoluteTime) - plLast[p] > 4)
+                    for (int p = 1; p <= plCnt; p++)
                     {
-                        eng.addChat(plName[p] + lang[65]);
-                        // Later entries shift down one place so slots 1..plCnt stay contiguous.
-                        for (int i = p; i < plCnt; i++)
+                        // plLast is compared in DXUtil timer seconds. A player not heard from for more
+                        // than 4 is removed and announced in chat.
+                        if (DXUtil.Timer(DirectXTimer.GetAbsoluteTime) - plLast[p] > 4)
                         {
-                            plBuffer[i] = plBuffer[i + 1];
-                            plID[i] = plID[i + 1];
-                            plLast[i] = plLast[i + 1];
-                            plName[i] = plName[i + 1];
-                            plX[i] = plX[i + 1];
-                            plY[i] = plY[i + 1];
-                            plT[i] = plT[i + 1];
-                            plFrags[i] = plFrags[i + 1];
-                            plType[i] = plType[i + 1];
+                            eng.addChat(plName[p] + lang[65]);
+                            // Later entries shift down one place so slots 1..plCnt stay contiguous.
+                            for (int i = p; i < plCnt; i++)
+                            {
+                                plBuffer[i] = plBuffer[i + 1];
+                                plID[i] = plID[i + 1];
+                                plLast[i] = plLast[i + 1];
+                                plName[i] = plName[i + 1];
+                                plX[i] = plX[i + 1];
+                                plY[i] = plY[i + 1];
+                                plT[i] = plT[i + 1];
+                                plFrags[i] = plFrags[i + 1];
+                                plType[i] = plType[i + 1];
+                                plA[i] = plA[i + 1];
+                                plFlags[i] = plFlags[i + 1];
+                                plHp[i] = plHp[i + 1];
+                                plTeam[i] = plTeam[i + 1];
+                            }
+                            plCnt--;
                         }
-                        plCnt--;
                     }
                 }
             }
@@ -445,8 +458,9 @@ namespace Tanks
                 {
                     str = str.Substring(5, str.Length - 5);
 
-                    // The chat notice is sent before the device is disposed.
+                    // The chat notice is sent before the device is disposed and the connection closed.
                     Send("chat " + eng.net.myname + lang[67] + " (" + str + ") #");
+                    Disconnect();
                     eng.dev.Dispose();
                     eng.sndr.ingame = false;
                     eng.sndr.msg = lang[68] + str;

@@ -143,13 +143,16 @@ namespace Tanks
                 {
                     if (e.KeyCode == Keys.Tab) eng.showlist = true;
                     // menustad above 0 closes the menu and 0 opens it. Any other value leaves it
-                    // unchanged.
-                    if (e.KeyCode == Keys.Escape||e.KeyCode == Keys.F)
+                    // unchanged. Escape in chat cancels the chat, and F typed into chat or the
+                    // console is text.
+                    if (e.KeyCode == Keys.Escape && !eng.inchat || e.KeyCode == Keys.F && !eng.inchat && !eng.drawConsole)
                     {
                         if (eng.menustad > 0) eng.menu = false;
                         if (eng.menustad == 0) eng.menu = true;
                     }
                     if (e.KeyCode == Keys.Oemtilde) eng.drawConsole = !eng.drawConsole;
+                    // End sends no character, so the chat starts with the space that T's 't' becomes.
+                    if (e.KeyCode == Keys.End && !eng.drawConsole && !eng.inchat) eng.curchat = " ";
                     if ((e.KeyCode == Keys.T || e.KeyCode == Keys.End) && !eng.drawConsole) eng.inchat = true;
                     if (e.KeyCode == Keys.Return && eng.drawConsole)
                     {
@@ -237,8 +240,7 @@ namespace Tanks
                         // space.
                         if (eng.curchat[0] == 't') eng.curchat = " " + eng.curchat.Remove(0, 1);
                     }
-                    // This toggles even while typing in chat or the console.
-                    if (e.KeyChar == 'm') eng.mouselock = !eng.mouselock;
+                    if (e.KeyChar == 'm' && !eng.inchat && !eng.drawConsole) eng.mouselock = !eng.mouselock;
                 }
                 else
                 {
